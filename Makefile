@@ -17,9 +17,8 @@ build/portable.zip: build/app/axe_vpn.exe build/app/data/flutter_assets/.env
 	cd build/app && zip -qr ../portable.zip .
 
 build/Installer.exe: 001_part/src/Installer.cs build/portable.zip
-	$(MCS) -r:System.IO.Compression.dll -resource:build/portable.zip,portable.zip -out:$@ $<
-
 build/portable.exe: 002_part/src/portable.cs build/portable.zip
+build/Installer.exe build/portable.exe:
 	$(MCS) -r:System.IO.Compression.dll -resource:build/portable.zip,portable.zip -out:$@ $<
 
 test: all

@@ -5,7 +5,7 @@
 set -u
 cd "$(dirname "$0")/.."
 build=$PWD/build
-bundled="API_URL=http://localhost:8080"
+bundled=$(cat stubs/app.env)
 edited="API_URL=http://localhost:9090"
 passed=0 failed=0 fails=0
 
