@@ -13,11 +13,13 @@ ok() { "$@" || { echo "  not true: $*"; fails=$((fails + 1)); }; }
 
 # Prints line N of the stand-in app's log, waiting for the app that a launcher started to write it.
 app_line() {
+  local line
   for _ in $(seq 100); do
-    [ -n "$(sed -n "$1p" "$TMPDIR/axevpn-app.log" 2>/dev/null)" ] && break
+    line=$(sed -n "$1p" "$TMPDIR/axevpn-app.log" 2>/dev/null)
+    [ -n "$line" ] && break
     sleep 0.1
   done
-  sed -n "$1p" "$TMPDIR/axevpn-app.log" 2>/dev/null
+  echo "$line"
 }
 
 # A first run unpacks the bundle into the target folder, starts the app from there and logs OK.
