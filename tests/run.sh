@@ -50,10 +50,10 @@ failure() { # EXE TARGET LOG WORD
   ok grep -q "^$4 " "$3"
 }
 
-portable_rerun() { # a copy started from another folder keeps running
-  mkdir "$HOME/other"
-  cp /bin/sleep "$HOME/other/axe_vpn.exe"
-  "$HOME/other/axe_vpn.exe" 60 & local other=$!
+portable_rerun() { # a copy started from a sibling folder, AxeVPN2, keeps running
+  mkdir "$HOME/p/AxeVPN2"
+  cp /bin/sleep "$HOME/p/AxeVPN2/axe_vpn.exe"
+  "$HOME/p/AxeVPN2/axe_vpn.exe" 60 & local other=$!
   port rerun
   kill $other; wait $other; ok [ $? = 143 ]
 }
